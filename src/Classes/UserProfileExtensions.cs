@@ -171,7 +171,7 @@ namespace MMCP
 
         #region UserExtensions
 
-        public static UserProfile GetUserProfile(string strAccountName)
+        public static UserProfile GetUserProfile(this string strAccountName)
         {
            
             
