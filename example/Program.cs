@@ -54,8 +54,8 @@ namespace Example
             Console.WriteLine("Resolve claim {0}: {1}", csharp.Claim.Value, Show(resolved));
 
             SPProviderHierarchyTree found = new SPProviderHierarchyTree(provider.Name, provider.DisplayName, null, true);
-            provider.FillSearch(context, FormsRole, "design and sailing", null, 10, found);
-            Console.WriteLine("Search 'design and sailing': {0}", Show(found.EntityData));
+            provider.FillSearch(context, FormsRole, "prog", null, 10, found);
+            Console.WriteLine("Search 'prog': {0}", Show(found.EntityData));
 
             receiver.FeatureDeactivating(new SPFeatureReceiverProperties());
             Console.WriteLine("After deactivating: {0} claim providers registered", SPClaimProviderManager.Local.ClaimProviders.Count);

@@ -89,7 +89,7 @@ namespace MMCP
                 {
                     //Get the mappings from the List
                     
-                    return from propName
+                    return (from propName
                                in propList
                            let propMgr = manager.DefaultProfileSubtypeProperties
                            let prop = propMgr.GetPropertyByName(propName)
@@ -97,7 +97,7 @@ namespace MMCP
                            let termSet = coreProp.TermSet
                            let termSetDataList = ManagedMetadataExtensions.GetTermHierarchyData(termSet, prop.DisplayName, string.Format("{0}{1}{2}", termSet.Id.ToString("N"), termSet.Name, prop.Name))
                            from data in termSetDataList
-                           select data;
+                           select data).ToList();
 
                 }, null);
         }

@@ -171,9 +171,9 @@ namespace MMCP
 
         private IEnumerable<TermHierarchyData> GetAggregatedTerms(Uri context)
         {
-            IEnumerable<TermHierarchyData> paths = MMCP.UserProfileExtensions.GetSocialTerms().Distinct(new TermHierarchyDataComparer());
+            IEnumerable<TermHierarchyData> paths = MMCP.UserProfileExtensions.GetSocialTerms()?.Distinct(new TermHierarchyDataComparer());
 
-            return paths.OrderBy(p => p.HierarchyID);
+            return paths?.OrderBy(p => p.HierarchyID);
         }
 
         private void InitializeHierarchy(Uri context, SPProviderHierarchyTree hierarchy, string currentNodeID)
@@ -261,7 +261,7 @@ namespace MMCP
                 .Select(term => new { term, hidinvar = term.HierarchyID.ToLowerInvariant() })
                 .Select(n => new { dn = n, dnInvar = n.term.DisplayName.ToLowerInvariant() })
                 .Select(n => new { dn = n, dnPath = n.dn.term.Path.ToLowerInvariant() })
-                .Where(n => invarPattern.Contains(n.dn.dn.hidinvar) || invarPattern.Contains(n.dn.dnInvar) || invarPattern.Contains(n.dnPath))
+                .Where(n => n.dn.dn.hidinvar.Contains(invarPattern) || n.dn.dnInvar.Contains(invarPattern) || n.dnPath.Contains(invarPattern))
                 .Select(n => GetPickerEntity(n.dn.dn.term));
 
             searchTree.AddEntities(found);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Example;
+using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration.Claims;
 using Microsoft.SharePoint.Taxonomy;
@@ -117,6 +118,10 @@ namespace MMCP.Tests
             SPProviderHierarchyNode programming = skills.Children.Single();
             Assert.Equal(Id("Programming"), programming.HierarchyNodeID);
             Assert.Equal(new[] { "Skills.Programming.CSharp" }, Hierarchy(FormsRole, programming.HierarchyNodeID).EntityData.Select(e => e.DisplayText));
+
+            // A property with no term set bound: the failure stays within MMCP, the picker gets nothing.
+            new UserProfileManager(SPServiceContext.GetContext(site)).DefaultProfileSubtypeProperties.GetPropertyByName("SPS-Interests").CoreProperty.TermSet = null;
+            Assert.Empty(Hierarchy(FormsRole, null).Children);
         }
 
         [Fact]
@@ -137,9 +142,9 @@ namespace MMCP.Tests
         }
 
         [Fact]
-        public void SearchFindsTheTermsTheTextContains()
+        public void SearchFindsTheTermsThatContainTheText()
         {
-            Assert.Equal(new[] { "Interests.Sailing", "Skills.Design" }, Search(FormsRole, "Design and SAILING").Select(e => e.DisplayText).OrderBy(t => t));
+            Assert.Equal(new[] { "Skills.Programming", "Skills.Programming.CSharp" }, Search(FormsRole, "PROG").Select(e => e.DisplayText).OrderBy(t => t));
         }
 
         [Fact]
@@ -165,7 +170,7 @@ namespace MMCP.Tests
                 new TaxonomySession(site).GetAllTerms("Company", "Skills", ".").Select(t => t.Path));
             Assert.Equal("Skills.Programming.CSharp", "Skills;Programming,CSharp".NormalizeTaxonomyPath());
 
-            Microsoft.Office.Server.UserProfiles.UserProfile alice = @"contoso\alice".GetUserProfile();
+            UserProfile alice = @"contoso\alice".GetUserProfile();
             Assert.Equal(new[] { "Security", "CSharp", "Sailing" }, alice.GetMetaMembershipTerms().Select(t => t.Name));
             Assert.Equal(new[] { "Sailing" }, alice.GetProfileFieldValues("SPS-Interests").Select(t => t.Name));
             Assert.Null(@"contoso\nobody".GetUserProfile());
