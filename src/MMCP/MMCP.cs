@@ -226,12 +226,12 @@ namespace MMCP
             if (null == paths)
                 return;
 
-            IEnumerable<PickerEntity> entities = paths
-                .Select(term => new { term, hidinvar = term.HierarchyID.ToLowerInvariant() })
-                .Select(n => new { dn = n, dnInvar = n.term.DisplayName.ToLowerInvariant() })
-                .Select(n => new { dn = n, dnPath = n.dn.term.Path.ToLowerInvariant() })
-                .Where(n => invarInput.Equals(n.dn.dn.hidinvar) || invarInput.Equals(n.dn.dnInvar) || invarInput.Equals(n.dnPath))
-                .Select(n => GetPickerEntity(n.dn.dn.term));
+            IEnumerable<PickerEntity> entities = from term in paths
+                                                 let invarId = term.HierarchyID.ToLowerInvariant()
+                                                 let invarName = term.DisplayName.ToLowerInvariant()
+                                                 let invarPath = term.Path.ToLowerInvariant()
+                                                 where invarInput.Equals(invarId) || invarInput.Equals(invarName) || invarInput.Equals(invarPath)
+                                                 select GetPickerEntity(term);
 
             resolved.AddRange(entities);
         }
@@ -257,23 +257,23 @@ namespace MMCP
             if (null == paths)
                 return;
 
-            IEnumerable<PickerEntity> found = paths
-                .Select(term => new { term, hidinvar = term.HierarchyID.ToLowerInvariant() })
-                .Select(n => new { dn = n, dnInvar = n.term.DisplayName.ToLowerInvariant() })
-                .Select(n => new { dn = n, dnPath = n.dn.term.Path.ToLowerInvariant() })
-                .Where(n => n.dn.dn.hidinvar.Contains(invarPattern) || n.dn.dnInvar.Contains(invarPattern) || n.dnPath.Contains(invarPattern))
-                .Select(n => GetPickerEntity(n.dn.dn.term));
+            IEnumerable<PickerEntity> found = from term in paths
+                                              let invarId = term.HierarchyID.ToLowerInvariant()
+                                              let invarName = term.DisplayName.ToLowerInvariant()
+                                              let invarPath = term.Path.ToLowerInvariant()
+                                              where invarId.Contains(invarPattern) || invarName.Contains(invarPattern) || invarPath.Contains(invarPattern)
+                                              select GetPickerEntity(term);
 
             searchTree.AddEntities(found);
         }
 
-        private PickerEntity GetPickerEntity(TermHierarchyData ClaimValue)
+        private PickerEntity GetPickerEntity(TermHierarchyData term)
         {
             PickerEntity pe = CreatePickerEntity();
-            pe.Claim = CreateClaim(ClaimType, ClaimValue.HierarchyID, SAPClaimValueType);
-            pe.Description = ProviderDisplayName + " : " + ClaimValue.Path;
-            pe.DisplayText = ClaimValue.Path;
-            pe.EntityData[PeopleEditorEntityDataKeys.DisplayName] = ClaimValue.DisplayName;
+            pe.Claim = CreateClaim(ClaimType, term.HierarchyID, SAPClaimValueType);
+            pe.Description = ProviderDisplayName + " : " + term.Path;
+            pe.DisplayText = term.Path;
+            pe.EntityData[PeopleEditorEntityDataKeys.DisplayName] = term.DisplayName;
             pe.EntityType = SPClaimEntityTypes.FormsRole;
             pe.IsResolved = true;
             pe.EntityGroupName = EntityGroupName;
