@@ -31,10 +31,6 @@ namespace MMCP
 
 
         public static TermHierarchyData GetDataForTerm(this Term term){
-            string DisplayName = term.TermSet.Name;
-            string hierarchyID = term.TermSet.Id.ToString("N");
-            
-
             return new TermHierarchyData() {
                 HasChilds = (term.TermsCount > 0),
                 HierarchyID = term.Id.ToString("N"),
@@ -89,15 +85,13 @@ namespace MMCP
 
         public static IEnumerable<TermHierarchyData> GetTermHierarchyData(this TermSet termSet, string Context, string ContextHierarchyID)
         {
-            var ss = from term
-                              in (termSet.GetAllTerms())
+            var terms = from term
+                              in termSet.GetAllTerms()
                      where term.IsAvailableForTagging
                      orderby term.GetPath()
-                     select new { term = term, setName = term.TermSet.Name };
+                     select term;
 
-            var returnthis = ss.Select(n => GetDataForTerm(n.term));
-
-            return returnthis.Distinct(new TermHierarchyDataComparer());
+            return terms.Select(GetDataForTerm).Distinct(new TermHierarchyDataComparer());
         }
 
 
@@ -123,12 +117,12 @@ namespace MMCP
         /// <returns></returns>
         internal static IEnumerable<TermHierarchyData> GetRootTerms(this IEnumerable<TermHierarchyData> terms)
         {
-            IEnumerable<TermHierarchyData> returnthis = (from term
+            IEnumerable<TermHierarchyData> roots = (from term
                                                        in terms
                                                          let parentTerm = GetParentNode(term, 1)
                                                        select parentTerm).Distinct(new TermHierarchyDataComparer());
 
-            return returnthis.OrderBy(n => n.DisplayName);
+            return roots.OrderBy(n => n.DisplayName);
         }
 
         /// <summary>
@@ -139,12 +133,12 @@ namespace MMCP
         /// <returns></returns>
         internal static IEnumerable<TermHierarchyData> FilterTerms(this IEnumerable<TermHierarchyData> terms, string ParentNodeId)
         {
-            IEnumerable<TermHierarchyData> temp = (from path
+            IEnumerable<TermHierarchyData> children = (from path
                                                    in terms
                                                    where string.Equals(path.ParentNode.HierarchyID, ParentNodeId, StringComparison.InvariantCultureIgnoreCase)
                                                    select path).Distinct(new TermHierarchyDataComparer());
 
-            return temp.OrderBy(n => n.DisplayName);
+            return children.OrderBy(n => n.DisplayName);
         } 
 
         #endregion

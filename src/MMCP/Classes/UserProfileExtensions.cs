@@ -63,10 +63,7 @@ namespace MMCP
                     ret = ret.Concat(terms);
             }
 
-            ret = ret.Where(term => term != null).Distinct();
-
-            IEnumerable<Term> toReturn = ret;
-            return toReturn;
+            return ret.Where(term => term != null).Distinct();
         }
 
         /// <summary>
@@ -175,7 +172,7 @@ namespace MMCP
         {
            
             
-                UserProfile profile = InternalExecuteProfileOperation<UserProfile>((manager) =>
+                return InternalExecuteProfileOperation<UserProfile>((manager) =>
                 {
                     if (manager.UserExists(strAccountName))
                         return manager.GetUserProfile(strAccountName);
@@ -183,9 +180,6 @@ namespace MMCP
                     
                     return null;
                 }, null);
-
-
-                return profile;
 
            
             

@@ -14,11 +14,6 @@ namespace MMCP.Features.ClaimsFeature
     [Guid("16235921-27ce-4e4d-b29c-bda04ace0452")]
     public class ClaimsFeatureEventReceiver : SPClaimProviderFeatureReceiver
     {
-        private void ExecBaseFeatureActivated(SPFeatureReceiverProperties properties)
-        {
-            base.FeatureActivated(properties);
-        }
-
         public override string ClaimProviderAssembly { get { return typeof(MetaMembershipClaimProvider).Assembly.FullName; } }
 
         public override string ClaimProviderDescription { get { return "Meta Membership Claim Provider"; } }
@@ -29,7 +24,7 @@ namespace MMCP.Features.ClaimsFeature
 
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            ExecBaseFeatureActivated(properties);
+            base.FeatureActivated(properties);
         }
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
